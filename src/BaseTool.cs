@@ -176,9 +176,10 @@ namespace CheckIpTool
             foreach (string ipCheckUrl in Form1.ipCheckUrlList)
             {
                 string zsipRes = "";
+                ProxySocket proxySocket = null;
                 try
                 {
-                    ProxySocket proxySocket = new ProxySocket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                    proxySocket = new ProxySocket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                     proxySocket.SendTimeout = _timeCount * 1000;
                     proxySocket.ReceiveTimeout = _timeCount * 1000;
                     proxySocket.ProxyEndPoint = new IPEndPoint(IPAddress.Parse(pIpAddress), socketPort);
@@ -192,20 +193,26 @@ namespace CheckIpTool
 
                     int Recbytes = 0;
                     byte[] bufRecv = new byte[512];
+                    MemoryStream msRecv = new MemoryStream();
                     Recbytes = proxySocket.Receive(bufRecv);
 
                     while (Recbytes > 0)
                     {
+                        msRecv.Write(bufRecv, 0, Recbytes);
                         Recbytes = proxySocket.Receive(bufRecv);
                     }
                     proxySocket.Close();
                     proxySocket.Dispose();
 
-                    string[] ipParam = Encoding.UTF8.GetString(bufRecv).Replace("\r", "").Split('\n');
+                    string[] ipParam = Encoding.UTF8.GetString(msRecv.ToArray()).Replace("\r", "").Split('\n');
                     zsipRes = ipParam[ipParam.Length - 1].Replace("\0", "");
                     bufRecv = null;
                 }
                 catch { }
+                finally
+                {
+                    if (proxySocket != null) proxySocket.Close();
+                }
 
                 IPAddress zsIP;
                 if (IPAddress.TryParse(zsipRes, out zsIP))

@@ -11,7 +11,6 @@ AREAS = {"127.0.0": ("北京", "电信"), "127.0.1": ("上海", "联通")}
 
 class Handler(BaseHTTPRequestHandler):
     def reply(self, code, body):
-        # 头与正文一次写出：SockCheckTool 只读一次 512 字节的缓冲区
         head = "HTTP/1.0 %d %s\r\nContent-Length: %d\r\n\r\n" % (code, self.responses[code][0], len(body))
         self.wfile.write(head.encode() + body)
 

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -21,6 +25,33 @@ namespace CheckIpTool.Tests
             Assert.Equal(1, good.vaild);
             Assert.Equal(good.delay + "ms", good.delayShow);
             Assert.Equal(new object[] { 0, "无效", "" }, new object[] { bad.vaild, bad.vaildShow, bad.zsip });
+        }
+
+        [Fact]
+        public void CheckJob_ReadsReplyLongerThanOneBuffer()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string[] urls = Form1.ipCheckUrlList;
+            Form1.ipCheckUrlList = new[] { "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/ip" };
+            Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    client.GetStream().Read(new byte[1024], 0, 1024);
+                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nSet-Cookie: id=" + new string('a', 600) + "\r\n\r\n" + ((IPEndPoint)client.Client.RemoteEndPoint).Address);
+                    client.GetStream().Write(reply, 0, reply.Length);
+                }
+            });
+            try
+            {
+                Assert.Equal("127.0.0.2", BaseTool.SockCheckTool("127.0.0.1", 1080, "user", "pass"));
+            }
+            finally
+            {
+                Form1.ipCheckUrlList = urls;
+                listener.Stop();
+            }
         }
 
         [Fact]
