@@ -14,8 +14,8 @@ namespace CheckIpTool
     {
         public static string analysisDomain(string _address)
         {
-            IPAddress IP_Write;
-            if (IPAddress.TryParse(_address, out IP_Write))//验证是不是IP地址的格式
+            IPAddress ipAddress;
+            if (IPAddress.TryParse(_address, out ipAddress))//验证是不是IP地址的格式
             {
                 //请求的参数为IP地址
                 return _address;
