@@ -201,8 +201,6 @@ namespace CheckIpTool
                         msRecv.Write(bufRecv, 0, Recbytes);
                         Recbytes = proxySocket.Receive(bufRecv);
                     }
-                    proxySocket.Close();
-                    proxySocket.Dispose();
 
                     string[] ipParam = Encoding.UTF8.GetString(msRecv.ToArray()).Replace("\r", "").Split('\n');
                     zsipRes = ipParam[ipParam.Length - 1].Replace("\0", "");
